@@ -15,7 +15,7 @@ namespace EyeRIS.Driver.Installer
     /// Class that get necesary information from system
     /// to determine OS and arch type.
     /// </summary>
-    public class InstallEyeRISDriverE4 : IDisposable
+    public class InstallEyeRISDriver : IDisposable
     {
         /// <summary>
         /// Resolved from the DriverHelper native library with the cdecl convention; a count above
@@ -28,7 +28,7 @@ namespace EyeRIS.Driver.Installer
         //driver_arch_folder = (32,64)
         // used to define the files that will
         // be installed according with your system.
-        public string CurrentOS()
+        public static string CurrentOS()
         {
             Version v = Environment.OSVersion.Version;
 
@@ -66,13 +66,12 @@ namespace EyeRIS.Driver.Installer
 
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="InstallEyeRISDriverE4"/> class.
+        /// Initializes a new instance of the <see cref="InstallEyeRISDriver"/> class.
         /// </summary>
+        /// <param name="driver_os_folder">The model folder below win, for example E4 or hid.</param>
 
-        public InstallEyeRISDriverE4()
+        public InstallEyeRISDriver(string driver_os_folder)
         {
-            string driver_os_folder = "E4";
-
             string driver_arch_folder = "x86";
             string dir = "win";
 
@@ -114,11 +113,11 @@ namespace EyeRIS.Driver.Installer
         public void Start(IWin32Window owner)
         {
             Owner = owner;
-            Install_Sensor();
+            Install_Sensor(owner);
             // The order matters. Install_MT resolves ../../hid paths relative to win/E4/<arch>, so
             // it must run while the constructor's folder is still current. After it runs, the
             // current folder is the HID one until Dispose.
-            Install_MT();
+            Install_MT(owner);
 
         }
         private void InstallGenericFromBat(string bat)
@@ -139,8 +138,9 @@ namespace EyeRIS.Driver.Installer
 
         }
 
-        private void Install_MT()
+        public void Install_MT(IWin32Window owner)
         {
+            Owner = owner;
             string arch = "x86";
             if (!Environment.GetEnvironmentVariable("PROCESSOR_IDENTIFIER").Contains("x86"))
                 arch = "x64";
@@ -165,8 +165,9 @@ namespace EyeRIS.Driver.Installer
             InstallGenericFromBat("Install_driver_MT.bat");
         }
 
-        private void Install_Sensor()
+        public void Install_Sensor(IWin32Window owner)
         {
+            Owner = owner;
             InstallGenericFromBat("Install_driver_Sensor.bat");
         }
 
