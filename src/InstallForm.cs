@@ -143,9 +143,9 @@ namespace EyeRIS.Driver.Installer
 						d_pnputil.StartInfo.FileName = "pnputil32";
 					}
 
-					// Splitting on '\n' leaves a trailing '\r' on each line; Trim removes it
-					// before the line is passed as an argument.
-					d_pnputil.StartInfo.Arguments = "-f -d " + oemfilename.Trim();
+					// Only the oemN.inf name after the colon is passed; Trim removes the padding
+					// and the trailing '\r' that splitting on '\n' leaves.
+					d_pnputil.StartInfo.Arguments = "-f -d " + oemfilename.Split(':')[1].Trim();
 					System.Console.WriteLine("deleting " + d_pnputil.StartInfo.Arguments);
 					d_pnputil.StartInfo.CreateNoWindow = true;
 					d_pnputil.StartInfo.UseShellExecute = false;
