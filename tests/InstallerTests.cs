@@ -71,15 +71,44 @@ namespace EyeRIS.Driver.Installer.Tests
 				.ToArray();
 		}
 
-		[Fact]
-		public void NoArgumentInstallsE2E3AndMultitouch()
+		/// <summary>A stale Solvenex package and one of another provider.</summary>
+		void AddOldPackages()
 		{
+			AddPackage("E4", "Sensor.inf");
+			File.WriteAllText(Path.Combine(Store, "oem1.inf"), "[Version]\r\nClass=Mouse\r\nProvider=Other\r\n[Strings]\r\nDeviceDesc=\"Other Mouse\"\r\n");
+		}
+
+		[Fact]
+		public void NoArgumentCleansSolvenexPackagesAndInstallsE2E3AndMultitouch()
+		{
+			AddOldPackages();
 			Assert.Equal(0, RunInstaller(BuiltDir));
 			Assert.Equal(new[]
 			{
+				"DeviceDesc=\"Other Mouse\"",
 				"DeviceDesc=\"Solvenex Board Sensor E2\"",
 				"DeviceDesc=\"Solvenex Multitouch\"",
 				"DeviceDesc=\"Solvenex Visual Sensor E3\"",
+			}, StoredDevices());
+		}
+
+		[Fact]
+		public void WithoutLocalPnPutilNothingIsCleaned()
+		{
+			// A copy of the build output without PnPutil.exe, three levels below the root as well.
+			string copy = Path.Combine(Root, "obj/no-pnputil/net48");
+			Directory.CreateDirectory(copy);
+			foreach (string file in Directory.GetFiles(BuiltDir).Where(f => Path.GetFileName(f) != "PnPutil.exe"))
+				File.Copy(file, Path.Combine(copy, Path.GetFileName(file)), true);
+			AddOldPackages();
+
+			Assert.Equal(0, RunInstaller(copy, "E3"));
+			Assert.Equal(new[]
+			{
+				"DeviceDesc=\"Other Mouse\"",
+				"DeviceDesc=\"Solvenex Multitouch\"",
+				"DeviceDesc=\"Solvenex Visual Sensor E3\"",
+				"DeviceDesc=\"Solvenex Visual Sensor E4\"",
 			}, StoredDevices());
 		}
 
