@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using EyeRIS.Driver.Installer;
 using Xunit;
 
 namespace EyeRIS.Driver.Installer.Tests
