@@ -131,6 +131,8 @@ namespace EyeRIS.Driver.Installer
                 CreateNoWindow = true,
             };
             p.Start();
+            // Read all output first, so the script cannot block on a full output pipe.
+            p.StandardOutput.ReadToEnd();
             // The script's exit code is ignored, so a failed install is not reported.
             p.WaitForExit();
             // Gives the newly installed device time to register before the next step.

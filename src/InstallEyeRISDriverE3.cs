@@ -132,6 +132,8 @@ namespace EyeRIS.Driver.Installer
                 CreateNoWindow = true,
             };
             p.Start();
+            // Read all output first, so the script cannot block on a full output pipe.
+            p.StandardOutput.ReadToEnd();
             // Blocks until the script finishes. The script's exit code is not checked, so a failed
             // install is not reported.
             p.WaitForExit();

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace EyeRIS.Driver.Installer.Tests
@@ -54,6 +55,15 @@ namespace EyeRIS.Driver.Installer.Tests
 			}
 		}
 
+		/// <summary>Copies the build output, less the file named leaveOut, into the folder copy.</summary>
+		static string CopyBuildOutput(string copy, string leaveOut)
+		{
+			Directory.CreateDirectory(copy);
+			foreach (string file in Directory.GetFiles(BuiltDir).Where(f => Path.GetFileName(f) != leaveOut))
+				File.Copy(file, Path.Combine(copy, Path.GetFileName(file)), true);
+			return copy;
+		}
+
 		/// <summary>Saves a win/ package into the store as the next oemN.inf.</summary>
 		void AddPackage(string model, string inf)
 		{
@@ -95,10 +105,7 @@ namespace EyeRIS.Driver.Installer.Tests
 		public void WithoutLocalPnPutilNothingIsCleaned()
 		{
 			// A copy of the build output without PnPutil.exe, three levels below the root as well.
-			string copy = Path.Combine(Root, "obj/no-pnputil/net48");
-			Directory.CreateDirectory(copy);
-			foreach (string file in Directory.GetFiles(BuiltDir).Where(f => Path.GetFileName(f) != "PnPutil.exe"))
-				File.Copy(file, Path.Combine(copy, Path.GetFileName(file)), true);
+			string copy = CopyBuildOutput(Path.Combine(Root, "obj/no-pnputil/net48"), "PnPutil.exe");
 			AddOldPackages();
 
 			Assert.Equal(0, RunInstaller(copy, "E3"));
@@ -137,6 +144,34 @@ namespace EyeRIS.Driver.Installer.Tests
 			AddPackage("hid", "MT.inf");
 			Assert.True(InstallEyeRISDriver.IsAlreadyInstalled_Sensor);
 			Assert.True(InstallEyeRISDriver.IsAlreadyInstalled_MT);
+		}
+
+		[Fact]
+		public async Task BothInstallersReadAScriptsOutputToTheEnd()
+		{
+			// A win tree inside the store folder, with the build output three levels below it. Its
+			// E3 script writes far more than a pipe holds before it installs the sensor.
+			string arch = Path.Combine(Store, "win/E3/x64");
+			string bat = Path.Combine(arch, "Install_driver_Sensor.bat");
+			string hid = Path.Combine(Store, "win/hid/x64");
+			Directory.CreateDirectory(arch);
+			Directory.CreateDirectory(hid);
+			File.Copy(Path.Combine(Root, "win/E3/x64/Sensor.inf"), Path.Combine(arch, "Sensor.inf"));
+			File.WriteAllText(bat, "#!/bin/sh\nseq 100000\npnputil -i -a Sensor.inf\n");
+			foreach (string file in Directory.GetFiles(Path.Combine(Root, "win/hid/x64")))
+				File.Copy(file, Path.Combine(hid, Path.GetFileName(file)));
+			Process.Start("chmod", "755 " + bat).WaitForExit();
+
+			Assert.Equal(0, RunInstaller(CopyBuildOutput(Path.Combine(Store, "bin/Debug/net48"), null), "E3"));
+			Directory.SetCurrentDirectory(Store);
+			Task e3 = Task.Run(() => new InstallEyeRISDriverE3().Start(null));
+			Assert.Same(e3, await Task.WhenAny(e3, Task.Delay(30000)));
+			Assert.Equal(new[]
+			{
+				"DeviceDesc=\"Solvenex Multitouch\"",
+				"DeviceDesc=\"Solvenex Visual Sensor E3\"",
+				"DeviceDesc=\"Solvenex Visual Sensor E3\"",
+			}, StoredDevices());
 		}
 
 		[Fact]
