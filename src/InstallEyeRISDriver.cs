@@ -135,6 +135,7 @@ namespace EyeRIS.Driver.Installer
             p.StandardOutput.ReadToEnd();
             // The script's exit code is ignored, so a failed install is not reported.
             p.WaitForExit();
+            p.Dispose();
             // Gives the newly installed device time to register before the next step.
             Thread.Sleep(500); //wait for the device to appear.
 

@@ -137,6 +137,7 @@ namespace EyeRIS.Driver.Installer
             // Blocks until the script finishes. The script's exit code is not checked, so a failed
             // install is not reported.
             p.WaitForExit();
+            p.Dispose();
             // Gives the newly installed device time to register before the next step.
             Thread.Sleep(500); //wait for the device to appear.
 

@@ -110,6 +110,7 @@ namespace EyeRIS.Driver.Installer
 				// while this thread waits for it to exit.
 				string output = pnputil.StandardOutput.ReadToEnd();
 				pnputil.WaitForExit(5000);
+				pnputil.Dispose();
 
 				string[] lines = output.Split('\n');
 
@@ -151,6 +152,7 @@ namespace EyeRIS.Driver.Installer
 					d_pnputil.StartInfo.UseShellExecute = false;
 					d_pnputil.Start();
 					d_pnputil.WaitForExit(2000);
+					d_pnputil.Dispose();
 
 				}
 			}
