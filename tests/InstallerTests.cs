@@ -55,11 +55,11 @@ namespace EyeRIS.Driver.Installer.Tests
 			}
 		}
 
-		/// <summary>Copies the build output, less the file named leaveOut, into the folder copy.</summary>
-		static string CopyBuildOutput(string copy, string leaveOut)
+		/// <summary>Copies the files of the folder from, less the file named leaveOut, into the folder copy.</summary>
+		static string CopyFolder(string from, string copy, string leaveOut)
 		{
 			Directory.CreateDirectory(copy);
-			foreach (string file in Directory.GetFiles(BuiltDir).Where(f => Path.GetFileName(f) != leaveOut))
+			foreach (string file in Directory.GetFiles(from).Where(f => Path.GetFileName(f) != leaveOut))
 				File.Copy(file, Path.Combine(copy, Path.GetFileName(file)), true);
 			return copy;
 		}
@@ -105,7 +105,7 @@ namespace EyeRIS.Driver.Installer.Tests
 		public void WithoutLocalPnPutilNothingIsCleaned()
 		{
 			// A copy of the build output without PnPutil.exe, three levels below the root as well.
-			string copy = CopyBuildOutput(Path.Combine(Root, "obj/no-pnputil/net48"), "PnPutil.exe");
+			string copy = CopyFolder(BuiltDir, Path.Combine(Root, "obj/no-pnputil/net48"), "PnPutil.exe");
 			AddOldPackages();
 
 			Assert.Equal(0, RunInstaller(copy, "E3"));
@@ -153,16 +153,13 @@ namespace EyeRIS.Driver.Installer.Tests
 			// E3 script writes far more than a pipe holds before it installs the sensor.
 			string arch = Path.Combine(Store, "win/E3/x64");
 			string bat = Path.Combine(arch, "Install_driver_Sensor.bat");
-			string hid = Path.Combine(Store, "win/hid/x64");
 			Directory.CreateDirectory(arch);
-			Directory.CreateDirectory(hid);
 			File.Copy(Path.Combine(Root, "win/E3/x64/Sensor.inf"), Path.Combine(arch, "Sensor.inf"));
 			File.WriteAllText(bat, "#!/bin/sh\nseq 100000\npnputil -i -a Sensor.inf\n");
-			foreach (string file in Directory.GetFiles(Path.Combine(Root, "win/hid/x64")))
-				File.Copy(file, Path.Combine(hid, Path.GetFileName(file)));
+			CopyFolder(Path.Combine(Root, "win/hid/x64"), Path.Combine(Store, "win/hid/x64"), null);
 			Process.Start("chmod", "755 " + bat).WaitForExit();
 
-			Assert.Equal(0, RunInstaller(CopyBuildOutput(Path.Combine(Store, "bin/Debug/net48"), null), "E3"));
+			Assert.Equal(0, RunInstaller(CopyFolder(BuiltDir, Path.Combine(Store, "bin/Debug/net48"), null), "E3"));
 			Directory.SetCurrentDirectory(Store);
 			Task e3 = Task.Run(() => new InstallEyeRISDriverE3().Start(null));
 			Assert.Same(e3, await Task.WhenAny(e3, Task.Delay(30000)));
